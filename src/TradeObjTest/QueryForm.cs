@@ -61,7 +61,7 @@ namespace TradeObjTest
 
         public void SetQueryData(string strQueryData)
         {
-
+            txtMIXQueryData.Text = strQueryData;
         }
 
         void QueryButton_Click(object sender, System.EventArgs e)
@@ -79,6 +79,8 @@ namespace TradeObjTest
                 MessageBox.Show("輸入帳號");
                 return;
             }
+
+            m_DlgForm1.SendQueryRequest(ALLAccount.Text, txtAPI.Text, txtParam.Text);
         }
 
         private void btnClose_Click(object sender, EventArgs e)

@@ -34,9 +34,9 @@ namespace XQTradeAPITest
 
             try
             {
-                // Inst_Object throws when the data is not a JSON object. That exception is
+                // ContainsKey throws when the data is not a JSON object. That exception is
                 // swallowed here, so a non-object input also yields null.
-                if (jsonData != null && jsonData.Inst_Object.ContainsKey(name))
+                if (jsonData != null && jsonData.ContainsKey(name))
                 {
                     dataSet = jsonData[name];
                 }
@@ -279,6 +279,7 @@ namespace XQTradeAPITest
 
             string sData = string.Empty;
             Dictionary<string, string> param = new Dictionary<string, string>();
+            param.Add("LotSizeData", strLotSizeData);
 
             m_apiXQTradeCallFunction(GenerateJsonParam("SetLotSizeData", param), out sData);
             if (sData == null || sData.Length <= 0)
@@ -374,7 +375,7 @@ namespace XQTradeAPITest
         /// there, so callers must leave AccountID out. The raw reply is returned unparsed and can
         /// be "" or null.
         /// </summary>
-        private string SendRequest(string sAction, string sAccountID, Dictionary<string, string> param)
+        public string SendRequest(string sAction, string sAccountID, Dictionary<string, string> param)
         {
             if (CheckDLLStatus() == false)
                 return "";
@@ -535,7 +536,7 @@ namespace XQTradeAPITest
         private bool IsJsonContainKey(JsonData jsData, string sKey)
         {
             if (jsData != null
-            && jsData.Inst_Object.ContainsKey("Result")
+            && jsData.ContainsKey("Result")
             && jsData["Result"] != null)
                 return true;
 
