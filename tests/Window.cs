@@ -105,6 +105,9 @@ namespace TradeObjTest.Tests
 
         public void Dispose()
         {
+            // The stand-in's state outlives the window: Fini leaves it clean for the next test.
+            if (Log.Contains("Init OK"))
+                Click("btnFini");
             m_Timer.Dispose();
             foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 form.Dispose();
