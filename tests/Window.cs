@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -86,6 +88,28 @@ namespace TradeObjTest.Tests
                 Thread.Sleep(10);
             }
             Assert.True(done(), "timed out; log: " + Log);
+        }
+
+        /// <summary>
+        /// Runs an export whose folder dialog is closed unchosen, so that the CSV lands in the
+        /// current directory, a new temporary folder here; returns the file's lines read as Big5.
+        /// </summary>
+        public string[] ExportCsv(Action save)
+        {
+            string sOldDirectory = Environment.CurrentDirectory;
+            string sFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(sFolder);
+            try
+            {
+                Environment.CurrentDirectory = sFolder;
+                save();
+                return File.ReadAllLines(Directory.GetFiles(sFolder, "*.csv").Single(), Encoding.GetEncoding("big5"));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = sOldDirectory;
+                Directory.Delete(sFolder, true);
+            }
         }
 
         public int Count(string sText)
