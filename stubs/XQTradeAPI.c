@@ -347,6 +347,13 @@ static void field(struct buf *out, const char *key, const char *value)
     }
 }
 
+/* Closes a success reply, which holds at least ResultOK. */
+static void end_ok(struct buf *out)
+{
+    field(out, NULL, NULL);
+    buf_add(out, "}");
+}
+
 #define FAIL(code, message, subject) do { fail(out, code, message, subject); return; } while (0)
 #define REQUIRE(key) do { if (*get(r, key) == '\0') FAIL(2, " is empty", key); } while (0)
 #define REQUIRE_NUMBER(key) do { if (!is_number(get(r, key))) FAIL(4, " is not a number", key); } while (0)
@@ -438,71 +445,53 @@ static void *send_events(void *arg)
     return NULL;
 }
 
-/* Key=Value into an event's Data; a key whose value is empty is left out. */
-static void pair(struct buf *data, const char *key, const char *value)
-{
-    if (*value == '\0')
-        return;
-    buf_add(data, data->n > 1 ? "|" : "");
-    buf_add(data, key);
-    buf_add(data, "=");
-    buf_add(data, value);
-}
+/* The keys of an event's Data, in the order of the values that send_order_events passes:
+ * Type, ActionType, account number, time, book number, OrderNo, ProductID, BS, Qty, Price,
+ * PriceType. The confirmation (EventID 1) and the order return (EventID 2) name them apart. */
+static const char *const event_keys[2][11] = {
+    { "Type", "ActionType", "F0", "OrderTime", "F9", "F15", "F5", "F4", "F18", "F7", "F6" },
+    { "Type", "ActionType", "F0", "OrderTime", "F3", "F2", "F5", "F7", "F18", "F12", "F11" },
+};
 
-static char *event_json(const char *event_id, struct buf *data)
+/* {"EventID":...,"Data":"<Key=Value|...>"}; a key whose value is empty is left out. */
+static char *event_json(int event, const char *values[11])
 {
-    struct buf json = { 0 };
+    struct buf data = { 0 }, json = { 0 };
+    int i;
 
-    buf_add(data, ">");
-    buf_addf(&json, "{\"EventID\":\"%s\",\"Data\":", event_id);
-    put_json_string(&json, data->s);
+    buf_add(&data, "<");
+    for (i = 0; i < 11; i++) {
+        if (*values[i] == '\0')
+            continue;
+        buf_add(&data, data.n > 1 ? "|" : "");
+        buf_add(&data, event_keys[event][i]);
+        buf_add(&data, "=");
+        buf_add(&data, values[i]);
+    }
+    buf_add(&data, ">");
+    buf_addf(&json, "{\"EventID\":\"%d\",\"Data\":", event + 1);
+    put_json_string(&json, data.s);
     buf_add(&json, "}");
-    free(data->s);
+    free(data.s);
     return json.s;
 }
 
-/* Sends the confirmation (EventID 1) and the order return (EventID 2) from a new thread. */
+/* Sends the confirmation and the order return of an accepted order from a new thread. */
 static void send_order_events(const struct request *r, const char *order_no, const char *book_no)
 {
-    struct buf confirm = { 0 }, back = { 0 };
-    const char *account_no = strchr(get(r, "AccountID"), '|') + 1;
-    char now[16];
+    char now[16], type[2] = "1";
     time_t t = time(NULL);
     struct tm tm;
+    const char *values[11] = { type, "0", strchr(get(r, "AccountID"), '|') + 1, now, book_no, order_no,
+                               get(r, "ProductID"), get(r, "BS"), get(r, "Qty"), get(r, "Price"), get(r, "PriceType") };
     char **events = malloc(2 * sizeof *events);
     pthread_t thread;
 
     localtime_r(&t, &tm);
     strftime(now, sizeof now, "%H:%M:%S", &tm);
-
-    buf_add(&confirm, "<");
-    pair(&confirm, "Type", "1");
-    pair(&confirm, "ActionType", "0");
-    pair(&confirm, "F0", account_no);
-    pair(&confirm, "OrderTime", now);
-    pair(&confirm, "F9", book_no);
-    pair(&confirm, "F15", order_no);
-    pair(&confirm, "F5", get(r, "ProductID"));
-    pair(&confirm, "F4", get(r, "BS"));
-    pair(&confirm, "F18", get(r, "Qty"));
-    pair(&confirm, "F7", get(r, "Price"));
-    pair(&confirm, "F6", get(r, "PriceType"));
-    events[0] = event_json("1", &confirm);
-
-    buf_add(&back, "<");
-    pair(&back, "Type", "2");
-    pair(&back, "ActionType", "0");
-    pair(&back, "F0", account_no);
-    pair(&back, "OrderTime", now);
-    pair(&back, "F3", book_no);
-    pair(&back, "F2", order_no);
-    pair(&back, "F5", get(r, "ProductID"));
-    pair(&back, "F7", get(r, "BS"));
-    pair(&back, "F18", get(r, "Qty"));
-    pair(&back, "F12", get(r, "Price"));
-    pair(&back, "F11", get(r, "PriceType"));
-    events[1] = event_json("2", &back);
-
+    events[0] = event_json(0, values);
+    type[0] = '2';
+    events[1] = event_json(1, values);
     pthread_create(&thread, NULL, send_events, events);
     pthread_detach(thread);
 }
@@ -534,6 +523,7 @@ static void new_order(const struct request *r, struct buf *out, const char *kind
     o->price = strdup(get(r, "Price"));
 
     field(out, "OrderNo", order_no);
+    end_ok(out);
     send_order_events(r, order_no, book_no);
 }
 
@@ -562,6 +552,7 @@ static void query_order(const struct request *r, struct buf *out)
         buf_add(&list, o->price);
     }
     field(out, "Orders", list.s);
+    end_ok(out);
     free(list.s);
 }
 
@@ -665,15 +656,17 @@ static void handle(const struct request *r, struct buf *out)
         field(out, "SymbolTblID", type[0] == '0' ? stock_symbols : futopt_symbols);
     } else if (strcmp(action, "Stock_NewOrder") == 0) {
         new_order(r, out, "S|");
+        return;
     } else if (strcmp(action, "FutOptNewOrder") == 0) {
         new_order(r, out, "F|");
+        return;
     } else if (strcmp(action, "QueryOrder") == 0) {
         query_order(r, out);
+        return;
     } else {
         FAIL(6, ": unknown action", action);
     }
-    field(out, NULL, NULL);
-    buf_add(out, "}");
+    end_ok(out);
 }
 
 /* The reply to the bare word "test": what this stand-in holds now. */

@@ -72,7 +72,7 @@ namespace TradeObjTest.Tests
             using (Window window = LoggedInWithOrder("u8", "2330", "0"))
             {
                 window.Click("btnStockOrder");
-                Assert.Contains("Stock_NewOrder: {\"ResultOK\":\"0\",\"ErrCode\":\"4\",\"ErrorMsg\":\"Qty must be a number above 0\"}", window.Log);
+                Assert.Contains("Stock_NewOrder: {\"ResultOK\":\"0\",\"ErrCode\":\"4\",\"ErrorMsg\":\"Qty must be a number above 0\"}\r\n", window.Log);
                 Assert.Single(window.ExportCsv(() => window.Click("btnSaveCSV")));
                 Assert.DoesNotContain("Event", window.Log);
             }
