@@ -23,7 +23,7 @@ struct order { char *account, *order_no, *product, *bs, *qty, *price; };
 static pthread_mutex_t callback_lock = PTHREAD_MUTEX_INITIALIZER;
 static callback_t callback;
 
-static int initialized, use_dj_portal, order_counter;
+static int initialized, order_counter;
 static char *trade_das, *cid, *dj_portal, *dj_portal_for_trade;
 static char *lot_size_data, *exec_order_type, *cmd_type, *echo_type;
 static struct user *users;
@@ -394,7 +394,7 @@ static void remove_user(const char *uid)
 
 static void forget_all(void)
 {
-    initialized = use_dj_portal = 0;
+    initialized = 0;
     set(&trade_das, NULL);
     set(&cid, NULL);
     set(&dj_portal, NULL);
@@ -418,7 +418,7 @@ static void forget_all(void)
 
 static const char *das_in_use(void)
 {
-    return use_dj_portal ? dj_portal_for_trade : trade_das;
+    return dj_portal_for_trade ? dj_portal_for_trade : trade_das;
 }
 
 /* ---- events ---- */
@@ -593,7 +593,6 @@ static void handle(const struct request *r, struct buf *out)
     } else if (strcmp(action, "SetDJPortalDas") == 0) {
         set(&dj_portal, get(r, "DJPortal"));
         set(&dj_portal_for_trade, get(r, "DJPortalForTrade"));
-        use_dj_portal = 1;
     } else if (strcmp(action, "GetDasIP") == 0) {
         if (!initialized)
             FAIL(1, "Init has not run", "");
