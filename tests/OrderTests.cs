@@ -60,6 +60,8 @@ namespace TradeObjTest.Tests
                 Assert.StartsWith("動作,帳號,時間", lines[0]);
                 Assert.Matches("^新單,9A95-u7,[0-9:]{8},B\\d+,\\d+,2330,買進,2,580,--,--$", lines[1]);
                 Assert.Matches("^新單,9A95-u7,[0-9:]{8},B\\d+,\\d+,2330,買進,2000,580,--,--$", lines[2]);
+                Assert.Null(window.ExportCsv(() => window.Click("btnSaveCSV"), DialogResult.Cancel));
+                Assert.Contains(".csv: False", window.Log);
 
                 window.Click("btnClear");
                 Assert.Single(window.ExportCsv(() => window.Click("btnSaveCSV")));

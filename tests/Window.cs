@@ -15,13 +15,15 @@ namespace TradeObjTest.Tests
 {
     /// <summary>
     /// A MainForm as Program.Main makes it, driven through its controls by Name. Every modal
-    /// window (message box, folder dialog) that opens meanwhile is closed, and its text kept.
+    /// window (message box, folder dialog) that opens meanwhile is closed or, for a folder dialog
+    /// in ExportCsv, answered; its text is kept.
     /// </summary>
     sealed class Window : IDisposable
     {
         public readonly MainForm Form = new MainForm();
         public readonly List<string> Dialogs = new List<string>();
         private readonly System.Windows.Forms.Timer m_Timer = new System.Windows.Forms.Timer();
+        private DialogResult m_FolderAnswer = DialogResult.Cancel;
 
         /// <summary>Where the build puts the library stand-in beside these tests, in the form of
         /// MainForm's default path (the test host runs from elsewhere).</summary>
@@ -91,10 +93,11 @@ namespace TradeObjTest.Tests
         }
 
         /// <summary>
-        /// Runs an export whose folder dialog is closed unchosen, so that the CSV lands in the
-        /// current directory, a new temporary folder here; returns the file's lines read as Big5.
+        /// Runs an export whose folder dialog is answered, OK by default: it then keeps its
+        /// starting folder, the current directory, a new temporary folder here. Returns the CSV's
+        /// lines read as Big5, or null when none was written.
         /// </summary>
-        public string[] ExportCsv(Action save)
+        public string[] ExportCsv(Action save, DialogResult answer = DialogResult.OK)
         {
             string sOldDirectory = Environment.CurrentDirectory;
             string sFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -102,11 +105,14 @@ namespace TradeObjTest.Tests
             try
             {
                 Environment.CurrentDirectory = sFolder;
+                m_FolderAnswer = answer;
                 save();
-                return File.ReadAllLines(Directory.GetFiles(sFolder, "*.csv").Single(), Encoding.GetEncoding("big5"));
+                string sFile = Directory.GetFiles(sFolder, "*.csv").SingleOrDefault();
+                return sFile == null ? null : File.ReadAllLines(sFile, Encoding.GetEncoding("big5"));
             }
             finally
             {
+                m_FolderAnswer = DialogResult.Cancel;
                 Environment.CurrentDirectory = sOldDirectory;
                 Directory.Delete(sFolder, true);
             }
@@ -123,7 +129,10 @@ namespace TradeObjTest.Tests
             {
                 FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                 Dialogs.Add(text != null ? (string)text.GetValue(form) : form.Text);
-                form.Close();
+                if (text == null && m_FolderAnswer == DialogResult.OK)
+                    ((Button)form.AcceptButton).PerformClick();
+                else
+                    form.Close();
             }
         }
 

@@ -188,8 +188,7 @@ namespace TradeObjTest
         private void btnSaveCSV_Click(object sender, EventArgs e)
         {
             string sFileName = "TradeCourse_" + DateTime.Now.ToString("yyyyMMdd_HHmmss");
-            m_TradeCourse.SaveCSVFile(sFileName);
-            Log("SaveCSVFile: " + sFileName + ".csv");
+            Log("SaveCSVFile: " + sFileName + ".csv: " + m_TradeCourse.SaveCSVFile(sFileName));
         }
 
         private void btnClear_Click(object sender, EventArgs e)

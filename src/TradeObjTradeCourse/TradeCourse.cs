@@ -46,7 +46,7 @@ namespace TradeObjTradeCourse
         }
 
         // 存檔
-        public void SaveCSVFile(string strFileName)
+        public bool SaveCSVFile(string strFileName)
         {
             // Cuts at the first dot, so "a.b.csv" becomes "a"; ".csv" is appended below.
             if (strFileName.Contains("."))
@@ -57,16 +57,16 @@ namespace TradeObjTradeCourse
 
             FolderBrowserDialog Dialog = new FolderBrowserDialog();
             Dialog.SelectedPath = System.Environment.CurrentDirectory;
-            // The dialog result is ignored. On cancel, SelectedPath keeps the starting directory,
-            // and the file is still written there.
-            Dialog.ShowDialog();
+            // On cancel nothing is written.
+            if (Dialog.ShowDialog() != DialogResult.OK)
+                return false;
 
             // Overwrites an existing file of that name, encoded as Big5 to match the Chinese
             // headers.
             using (StreamWriter sw = new StreamWriter(Dialog.SelectedPath + "\\" + strFileName + ".csv", false, Encoding.GetEncoding("big5")))
             {
-                // A failure while writing is only printed to the console, and the rows written
-                // before it stay in the file.
+                // A failure while writing is printed to the console and returned as false; the
+                // rows written before it stay in the file.
                 try
                 {
                     // Title
@@ -80,6 +80,7 @@ namespace TradeObjTradeCourse
                 catch (Exception e)
                 {
                     Console.WriteLine("Exception: " + e.Message);
+                    return false;
                 }
                 finally
                 {
@@ -87,6 +88,7 @@ namespace TradeObjTradeCourse
                 }
             }
 
+            return true;
         }
 
         // 格式標題
@@ -258,10 +260,10 @@ namespace TradeObjTradeCourse
         // 格式化csv
         private void FormatString(ref string strTitle, string strContent)
         {
-            // While the line is still empty, the content is taken as is, even when it is empty.
+            // The first column has no separator before it; when empty, it is "--" like the others.
             if (strTitle.Length <= 0)
             {
-                strTitle = strContent;
+                strTitle = strContent.Length > 0 ? strContent : "--";
                 return;
             }
             if (strContent.Length > 0)

@@ -405,6 +405,7 @@ namespace XQTradeAPITest
             param.Add("EmergingBroker", sEmergingBroker);
             param.Add("PayType", nPayType.ToString());
             param.Add("Cond", nCond.ToString());
+            param.Add("PreOrder", nPreOrder.ToString());
 
             // Action names are sent exactly as written, so they must match the library's names
             // character for character.
