@@ -25,7 +25,7 @@ namespace TradeObjTradeCourse
         };
 
         private List<Dictionary<string, string>> m_arTradeCourse = new List<Dictionary<string, string>>();
-        private Utility m_Utitlty = new Utility();
+        private Utility m_Utility = new Utility();
 
         public TradeCourse()
         {
@@ -119,58 +119,58 @@ namespace TradeObjTradeCourse
 
             // Type is parsed with Convert.ToInt32, so a missing or non-numeric Type throws. Any
             // Type other than 1 or 2 produces an empty line.
-            if (Convert.ToInt32(m_Utitlty.GetDictionaryValue(RowInfo, "Type")) == 1)                          //1 ConfirmMessage (Type:1)
+            if (Convert.ToInt32(m_Utility.GetDictionaryValue(RowInfo, "Type")) == 1)                          //1 ConfirmMessage (Type:1)
             {
-                FormatString(ref strOutput, GetActionTypeString(m_Utitlty.GetDictionaryValue(RowInfo, "ActionType")));         //動作
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F0"));    //帳號
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "OrderTime"));         //狀態從字典檔中讀取時間
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F9"));    //委託書號
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F15"));   //委託單號
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F5"));    //商品
-                FormatString(ref strOutput, GetBSString(m_Utitlty.GetDictionaryValue(RowInfo, "F4")));//買賣別
+                FormatString(ref strOutput, GetActionTypeString(m_Utility.GetDictionaryValue(RowInfo, "ActionType")));         //動作
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F0"));    //帳號
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "OrderTime"));         //狀態從字典檔中讀取時間
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F9"));    //委託書號
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F15"));   //委託單號
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F5"));    //商品
+                FormatString(ref strOutput, GetBSString(m_Utility.GetDictionaryValue(RowInfo, "F4")));//買賣別
                 // For confirmations, volumes above 1000 are shown in thousands using integer
                 // division: 2500 gives 2, and 1000 stays 1000. Returns write F18 unchanged.
-                int iVol = Convert.ToInt32(m_Utitlty.GetDictionaryValue(RowInfo, "F18"));            //數量單位
+                int iVol = Convert.ToInt32(m_Utility.GetDictionaryValue(RowInfo, "F18"));            //數量單位
                 if (iVol > 1000)
                     FormatString(ref strOutput, (iVol / 1000).ToString());       //數量 
                 else
                     FormatString(ref strOutput, iVol.ToString());       //數量 
                 // A non-empty, non-zero numeric price is written as is. Otherwise the F6 code is
                 // turned into a price-condition label.
-                if (m_Utitlty.GetDictionaryValue(RowInfo, "F7").Length > 0 && Convert.ToDouble(m_Utitlty.GetDictionaryValue(RowInfo, "F7")) != 0)
-                    FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F7"));    //市價
+                if (m_Utility.GetDictionaryValue(RowInfo, "F7").Length > 0 && Convert.ToDouble(m_Utility.GetDictionaryValue(RowInfo, "F7")) != 0)
+                    FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F7"));    //市價
                 else
-                    FormatString(ref strOutput, GetPTString(m_Utitlty.GetDictionaryValue(RowInfo, "F6")));    //市價
+                    FormatString(ref strOutput, GetPTString(m_Utility.GetDictionaryValue(RowInfo, "F6")));    //市價
 
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "UserQCancel"));	            //修改量
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "UserQCancel"));	            //修改量
                 //※1.改量、改價、刪單時。選市價時，委回-價格欄位有存資料，此時需檢查市價是否有值來判斷
-                if (m_Utitlty.GetDictionaryValue(RowInfo, "NewPT").Length > 0 && Convert.ToInt32(m_Utitlty.GetDictionaryValue(RowInfo, "NewPT")) != 0)
-                    FormatString(ref strOutput, GetPTString(m_Utitlty.GetDictionaryValue(RowInfo, "NewPT")));    //修改價
+                if (m_Utility.GetDictionaryValue(RowInfo, "NewPT").Length > 0 && Convert.ToInt32(m_Utility.GetDictionaryValue(RowInfo, "NewPT")) != 0)
+                    FormatString(ref strOutput, GetPTString(m_Utility.GetDictionaryValue(RowInfo, "NewPT")));    //修改價
                 else
-                    FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "NewPrice"));      //價格 
+                    FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "NewPrice"));      //價格 
             }
-            else if (Convert.ToInt32(m_Utitlty.GetDictionaryValue(RowInfo, "Type")) == 2)                           //2 RtnOrder指令(Type:2)
+            else if (Convert.ToInt32(m_Utility.GetDictionaryValue(RowInfo, "Type")) == 2)                           //2 RtnOrder指令(Type:2)
             {
-                FormatString(ref strOutput, GetActionTypeString(m_Utitlty.GetDictionaryValue(RowInfo, "ActionType")));               //動作
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F0"));          //帳號
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "OrderTime"));               //狀態從字典檔中讀取時間
+                FormatString(ref strOutput, GetActionTypeString(m_Utility.GetDictionaryValue(RowInfo, "ActionType")));               //動作
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F0"));          //帳號
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "OrderTime"));               //狀態從字典檔中讀取時間
                 // Returns carry the same columns under different field numbers: F3/F2 for the
                 // order numbers, F7 for side, F12/F11 for price.
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F3"));          //委託書號
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F2"));          //委託單號
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F5"));          //商品
-                FormatString(ref strOutput, GetBSString(m_Utitlty.GetDictionaryValue(RowInfo, "F7")));               //買賣別
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F18"));         //數量
-                if (m_Utitlty.GetDictionaryValue(RowInfo, "F12").Length > 0 && Convert.ToDouble(m_Utitlty.GetDictionaryValue(RowInfo, "F12")) != 0)
-                    FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "F12"));         //市價
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F3"));          //委託書號
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F2"));          //委託單號
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F5"));          //商品
+                FormatString(ref strOutput, GetBSString(m_Utility.GetDictionaryValue(RowInfo, "F7")));               //買賣別
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F18"));         //數量
+                if (m_Utility.GetDictionaryValue(RowInfo, "F12").Length > 0 && Convert.ToDouble(m_Utility.GetDictionaryValue(RowInfo, "F12")) != 0)
+                    FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "F12"));         //市價
                 else
-                    FormatString(ref strOutput, GetPTString(m_Utitlty.GetDictionaryValue(RowInfo, "F11")));         //市價
-                FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "UserQCancel"));	                     //修改量
+                    FormatString(ref strOutput, GetPTString(m_Utility.GetDictionaryValue(RowInfo, "F11")));         //市價
+                FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "UserQCancel"));	                     //修改量
                 //※1.改量、改價、刪單時。選市價時，委回-價格欄位有存資料，此時需檢查市價是否有值來判斷
-                if (m_Utitlty.GetDictionaryValue(RowInfo, "NewPT").Length > 0 && Convert.ToInt32(m_Utitlty.GetDictionaryValue(RowInfo, "NewPT")) != 0)
-                    FormatString(ref strOutput, GetPTString(m_Utitlty.GetDictionaryValue(RowInfo, "NewPT")));    //修改價
+                if (m_Utility.GetDictionaryValue(RowInfo, "NewPT").Length > 0 && Convert.ToInt32(m_Utility.GetDictionaryValue(RowInfo, "NewPT")) != 0)
+                    FormatString(ref strOutput, GetPTString(m_Utility.GetDictionaryValue(RowInfo, "NewPT")));    //修改價
                 else
-                    FormatString(ref strOutput, m_Utitlty.GetDictionaryValue(RowInfo, "NewPrice"));                 //價格     
+                    FormatString(ref strOutput, m_Utility.GetDictionaryValue(RowInfo, "NewPrice"));                 //價格     
             }
             return strOutput;
         }
