@@ -258,21 +258,21 @@ namespace TradeObjTradeCourse
         }
 
         // 格式化csv
-        private void FormatString(ref string strTitle, string strContent)
+        private void FormatString(ref string strLine, string strContent)
         {
             // The first column has no separator before it; when empty, it is "--" like the others.
-            if (strTitle.Length <= 0)
+            if (strLine.Length <= 0)
             {
-                strTitle = strContent.Length > 0 ? strContent : "--";
+                strLine = strContent.Length > 0 ? strContent : "--";
                 return;
             }
             if (strContent.Length > 0)
             {
-                strTitle += ",";
-                strTitle += strContent;
+                strLine += ",";
+                strLine += strContent;
                 return;
             }
-            strTitle += ",--";
+            strLine += ",--";
         }
     }
 }
