@@ -41,8 +41,7 @@ namespace TradeObjTradeCourse
         {
             // Copies the entries, so later edits to the caller's dictionary do not change the
             // stored row.
-            Dictionary<string, string> Info = new Dictionary<string, string>(arInfo);
-            m_arTradeCourse.Add(Info);
+            m_arTradeCourse.Add(new Dictionary<string, string>(arInfo));
         }
 
         // 存檔
@@ -51,8 +50,7 @@ namespace TradeObjTradeCourse
             // Cuts at the first dot, so "a.b.csv" becomes "a"; ".csv" is appended below.
             if (strFileName.Contains("."))
             {
-                char key = '.';
-                strFileName = strFileName.Substring(0, strFileName.IndexOf(key, 0));
+                strFileName = strFileName.Substring(0, strFileName.IndexOf('.'));
             }
 
             FolderBrowserDialog Dialog = new FolderBrowserDialog();

@@ -107,7 +107,7 @@ namespace XQTradeAPITest
             string sData = JsonUtil.GetJsonDataString(jsData, "Data");
             // If nothing is subscribed, the event is dropped.
             if (OnDataResponseEvent != null)
-                OnDataResponseEvent((int)nRet, sData);
+                OnDataResponseEvent(nRet, sData);
             return "";
         }
 
@@ -383,7 +383,7 @@ namespace XQTradeAPITest
             if (param == null)
                 param = new Dictionary<string, string>();
 
-            param.Add("AccountID", (string)(sAccountID));
+            param.Add("AccountID", sAccountID);
 
             string sResult = string.Empty;
             m_apiXQTradeCallFunction(GenerateJsonParam(sAction, param), out sResult);
