@@ -12,7 +12,7 @@ namespace TradeObjTest
     /// </summary>
     public class QueryForm : Form
     {
-        MainForm m_DlgForm1;
+        MainForm m_MainForm;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.ComboBox ALLAccount;
         private System.Windows.Forms.TextBox txtMIXQueryData;
@@ -28,9 +28,9 @@ namespace TradeObjTest
             InitializeComponent();
         }
 
-        public void SetParent(MainForm pForm1)
+        public void SetParent(MainForm pMainForm)
         {
-            m_DlgForm1 = pForm1;
+            m_MainForm = pMainForm;
         }
 
 
@@ -80,7 +80,7 @@ namespace TradeObjTest
                 return;
             }
 
-            m_DlgForm1.SendQueryRequest(ALLAccount.Text, txtAPI.Text, txtParam.Text);
+            m_MainForm.SendQueryRequest(ALLAccount.Text, txtAPI.Text, txtParam.Text);
         }
 
         private void btnClose_Click(object sender, EventArgs e)
