@@ -3,7 +3,7 @@ using Xunit;
 
 namespace TradeObjTest.Tests
 {
-    /// <summary>Jobs 1, 2, 3 and 15: the window, loading the library, its self-test and release.</summary>
+    /// <summary>The window, loading the library, its self-test and release.</summary>
     public class LibraryTests
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace TradeObjTest.Tests
 {
-    /// <summary>Jobs 10 to 13: orders, their events into the trade course, and its CSV.</summary>
+    /// <summary>Orders, their events into the trade course, and its CSV.</summary>
     public class OrderTests
     {
         private static Window LoggedInWithOrder(string sUID, string sProductID, string sQty)

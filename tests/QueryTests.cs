@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TradeObjTest.Tests
 {
-    /// <summary>Job 14: the data query window.</summary>
+    /// <summary>The data query window.</summary>
     public class QueryTests
     {
         private static QueryForm OpenQuery(Window window, string sAPI)

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TradeObjTest.Tests
 {
-    /// <summary>Jobs 4 to 9: DAS, login and accounts, settings, CA sign and token, symbol table.</summary>
+    /// <summary>DAS, login and accounts, settings, CA sign and token, symbol table.</summary>
     public class SessionTests
     {
         [Fact]
